@@ -132,7 +132,7 @@ namespace Pegasus.Client.Modules.HistoricalData
         {
             // Manually setting the placement because it crashes when bound to ItemHeight
             var combo = sender as ComboBox;
-            (combo.Template.FindName("Popup", combo) as Popup).Placement = PlacementMode.Top;
+            (combo.Template.FindName("PART_Popup", combo) as Popup).Placement = PlacementMode.Top;
         }
     }
 }

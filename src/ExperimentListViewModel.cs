@@ -971,7 +971,7 @@ namespace Pegasus.Client.Modules.HistoricalData
                 // Delete extra files
                 foreach (var file in files)
                 {
-                    if (file != sqliteFullPath)
+                    if (Path.GetFullPath(file) != Path.GetFullPath(sqliteFullPath))
                     {
                         File.Delete(file);
                     }
