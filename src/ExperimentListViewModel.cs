@@ -936,7 +936,7 @@ namespace Pegasus.Client.Modules.HistoricalData
                     Thread.Sleep(500);
                     ReloadExperiments(this.FilterDate);
                 }));
-            }), this._tokenSource.Token);
+            }));
         }
 
         /// <summary>
