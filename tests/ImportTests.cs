@@ -44,7 +44,7 @@ namespace Pegasus.Tests
             var protein = Guid.NewGuid();
             using (var connection = new SQLiteConnection(path, true))
             {
-                foreach (var statement in Schema.Split('\n', StringSplitOptions.RemoveEmptyEntries)) connection.Execute(statement);
+                CreateTables(connection);
                 connection.Execute("INSERT INTO Experiment VALUES (?, ?, ?, ?)", nucleic.ToString(), "DNA run", "NucleicAcid", "dsDNA");
                 connection.Execute("INSERT INTO Experiment VALUES (?, ?, ?, ?)", protein.ToString(), "Protein run", "ProteinA280", "Bsa");
                 foreach (var (id, time) in new[] { (nucleic, Last), (nucleic, First), (protein, First) })
@@ -64,7 +64,7 @@ namespace Pegasus.Tests
 
             var experiments = Query();
             Assert.Equal(new[] { "DNA run", "Protein run" }, experiments.Select(e => e.ExperimentName));
-            AssertImported(experiments[0], nucleic, "DNA run", First, Last);
+            AssertImported(experiments[0], nucleic);
             Assert.Equal(("ProteinA280", "Bsa"), (experiments[1].ApplicationMajorType, experiments[1].ApplicationType));
         }
 
@@ -77,7 +77,7 @@ namespace Pegasus.Tests
             Assert.True(Validater.IsSQLChecksumValid(path));
             Assert.Equal(id, new SqlImporter(_engine).Import(path));
 
-            AssertImported(Query().Single(), id, "DNA run", First, Last);
+            AssertImported(Query().Single(), id);
         }
 
         [Fact]
@@ -89,7 +89,7 @@ namespace Pegasus.Tests
             Assert.True(Validater.ValidateDataHash(path));
             Assert.Equal(id, new NedImporter(_engine).Import(path));
 
-            AssertImported(Query().Single(), id, "DNA run", First, Last);
+            AssertImported(Query().Single(), id);
         }
 
         [Fact]
@@ -132,7 +132,7 @@ namespace Pegasus.Tests
         {
             var id = Guid.NewGuid();
             using var connection = new SQLiteConnection(":memory:", true);
-            foreach (var statement in Schema.Split('\n', StringSplitOptions.RemoveEmptyEntries)) connection.Execute(statement);
+            CreateTables(connection);
             connection.Execute("INSERT INTO Experiment VALUES (?, ?, ?, ?)", id.ToString(), "Empty", "UVVis", "UVVis");
 
             Assert.Single(SqliteHelper.GetExperimentIdList(connection));
@@ -147,10 +147,15 @@ namespace Pegasus.Tests
             return reply.ExperimentList;
         }
 
-        private static void AssertImported(ExperimentDetails experiment, Guid id, string name, DateTime first, DateTime last)
+        private static void CreateTables(SQLiteConnection connection)
         {
-            Assert.Equal((id, name, "NucleicAcid", "dsDNA"), (experiment.ExperimentId, experiment.ExperimentName, experiment.ApplicationMajorType, experiment.ApplicationType));
-            Assert.Equal((first, last, first, last), (experiment.FirstMeasurementTime, experiment.LastMeasurementTime, experiment.StartTime, experiment.EndTime));
+            foreach (var statement in Schema.Split('\n', StringSplitOptions.RemoveEmptyEntries)) connection.Execute(statement);
+        }
+
+        private static void AssertImported(ExperimentDetails experiment, Guid id)
+        {
+            Assert.Equal((id, "DNA run", "NucleicAcid", "dsDNA"), (experiment.ExperimentId, experiment.ExperimentName, experiment.ApplicationMajorType, experiment.ApplicationType));
+            Assert.Equal((First, Last, First, Last), (experiment.FirstMeasurementTime, experiment.LastMeasurementTime, experiment.StartTime, experiment.EndTime));
         }
 
         private string WriteSqlFile(Guid id)
