@@ -35,12 +35,12 @@ namespace Prism.Regions
                 {
                     view = (FrameworkElement)_container.Resolve(registration.View);
                     view.DataContext = _container.Resolve(registration.ViewModel);
+                    region.Views[source] = view;
                 }
                 else
                 {
                     view = CreatePlaceholder(regionName, region, source, context.Parameters);
                 }
-                region.Views[source] = view;
             }
 
             region.Source = source;
