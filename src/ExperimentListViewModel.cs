@@ -329,10 +329,11 @@ namespace Pegasus.Client.Modules.HistoricalData
             }
 
             // If the result set shrank (after a delete or a narrower filter), the current page can
-            // lie beyond the last page; it falls back to the first page.
+            // lie beyond the last page; it falls back to the first page, which is queried again.
             if (CurrentPage > TotalPage)
             {
                 CurrentPage = 1;
+                ReloadExperiments();
             }
         }
 
@@ -848,7 +849,8 @@ namespace Pegasus.Client.Modules.HistoricalData
                                 // actually attempted.
                                 totalExperimentNumber -= 1;
                                 dialogViewModel.Total -= 1;
-                                resultLines.Add($"{experimentName}\t ignored because retrieve experiment details failed");
+                                resultLines.Add($"{eperimentId}\t ignored because retrieve experiment details failed");
+                                UnSubscribeMeasurements();
                                 continue;
                             }
 
@@ -859,6 +861,7 @@ namespace Pegasus.Client.Modules.HistoricalData
                                 totalExperimentNumber -= 1;
                                 dialogViewModel.Total -= 1;
                                 resultLines.Add($"{experimentName}\t ignored because it's {experimentType}");
+                                UnSubscribeMeasurements();
                                 continue;
                             }
 
@@ -867,6 +870,7 @@ namespace Pegasus.Client.Modules.HistoricalData
                                 totalExperimentNumber -= 1;
                                 dialogViewModel.Total -= 1;
                                 resultLines.Add($"{experimentName}\t ignored because it doesn't have any sample");
+                                UnSubscribeMeasurements();
                                 continue;
                             }
 
@@ -990,14 +994,15 @@ namespace Pegasus.Client.Modules.HistoricalData
         #region Import Data
         /// <summary>
         /// Imports the selected .ned or .sql files one by one. When the security policy forbids
-        /// instrument data files, the dialog offers .ned only. A file with any other extension is
-        /// counted as a failure with an empty error.
+        /// instrument data files, the dialog offers .ned only and a .sql file is not imported. A
+        /// file with any other extension is counted as a failure with an empty error.
         /// </summary>
         private void ImportExperiment()
         {
             var openFileDialog = new OpenFileDialog();
             string filter = string.Format(Strings.OFDFilter, ".ned;*.sql");
-            if (!GlobalSettings.HasNoSecurity && GlobalSettings.SecurityService.GetBooleanPolicyValue("options PreventImportOfInstrumentDataFile"))
+            var preventInstrumentDataFile = !GlobalSettings.HasNoSecurity && GlobalSettings.SecurityService.GetBooleanPolicyValue("options PreventImportOfInstrumentDataFile");
+            if (preventInstrumentDataFile)
             {
                 filter = string.Format(Strings.OFDFilter, ".ned");
             }
@@ -1088,7 +1093,7 @@ namespace Pegasus.Client.Modules.HistoricalData
                             }
                             
                         }
-                        else if (fileName.ToLowerInvariant().EndsWith(".sql"))
+                        else if (fileName.ToLowerInvariant().EndsWith(".sql") && !preventInstrumentDataFile)
                         {
                             if (Validater.IsSQLChecksumValid(fileName))
                             {
