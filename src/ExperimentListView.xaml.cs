@@ -17,7 +17,7 @@ namespace Pegasus.Client.Modules.HistoricalData
         {
             InitializeComponent();
         }
-        DateTime dt;
+        DateTime lastLoadTime;
         #region Filter string
 
         private void TextBoxBase_OnTextChanged(object sender, TextChangedEventArgs e)
@@ -91,7 +91,7 @@ namespace Pegasus.Client.Modules.HistoricalData
             {
                 LoadExperiment();
                 // Marks the load time that the lost-focus handler checks against.
-                dt = DateTime.Now;
+                lastLoadTime = DateTime.Now;
             }
 
             var text = sender as TextBox;
@@ -104,7 +104,7 @@ namespace Pegasus.Client.Modules.HistoricalData
                 var expViewModel = this.DataContext as ExperimentListViewModel;
                 if (expViewModel != null) expViewModel.FilterString = string.Empty;
                 LoadExperiment();
-                dt = DateTime.Now;
+                lastLoadTime = DateTime.Now;
             }
         }
 
@@ -122,7 +122,7 @@ namespace Pegasus.Client.Modules.HistoricalData
         {
             // Skips the reload if Enter or clearing the box already loaded within the last two
             // seconds, so leaving the box right after does not reload twice.
-            if (DateTime.Now.Subtract(TimeSpan.FromSeconds(2)) < dt)
+            if (DateTime.Now.Subtract(TimeSpan.FromSeconds(2)) < lastLoadTime)
             {
                 return;
             }

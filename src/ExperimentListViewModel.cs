@@ -144,13 +144,13 @@ namespace Pegasus.Client.Modules.HistoricalData
 
             this.ImportDoneCommnad = new DelegateCommand(ImportDone);
 
-            IntializeApplicationData();
+            InitializeApplicationData();
 
             FilterExperiments = new ObservableCollection<Experiment>();
 
             FilterString = string.Empty;
 
-            InitPagingPram();
+            InitPagingParam();
 
             InitializeLogFolder();
         }
@@ -163,7 +163,7 @@ namespace Pegasus.Client.Modules.HistoricalData
 
         #region Paging
 
-        private void InitPagingPram()
+        private void InitPagingParam()
         {
             PageSize = 10;
             this.CurrentPage = 1;
@@ -216,7 +216,7 @@ namespace Pegasus.Client.Modules.HistoricalData
         }
         #endregion
 
-        #region Hanlde Events
+        #region Handle Events
         private void SubscribeMeasurements()
         {
             _eventAggregator.GetEvent<PubSubEvent<IMeasurementQueryEvent>>().Subscribe(HandleMeasurementQueryEvent);
@@ -255,26 +255,26 @@ namespace Pegasus.Client.Modules.HistoricalData
         /// The "all applications" entry maps to an empty string, which sends no type restriction.
         /// Keys must be unique, because Add throws on a duplicate display name.
         /// </summary>
-        public Dictionary<string, string> DicApplictionType = new Dictionary<string, string>();
-        private void IntializeApplicationData()
+        public Dictionary<string, string> DicApplicationType = new Dictionary<string, string>();
+        private void InitializeApplicationData()
         {
             this.ApplicationFilterOptions = new ObservableCollection<string>();
 
-            DicApplictionType.Add(Strings.allApplications, string.Empty);
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("UVVis"), "UVVis");
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("Customs"), "Customs");
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("DiagnosticsIntensityCheck"), "DiagnosticsIntensityCheck");
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("DiagnosticsCamera"), "DiagnosticsCamera");
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("DiagnosticsPV"), "DiagnosticsPV");
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("NucleicAcid"), "NucleicAcid");
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("ProteinA280"), "ProteinA280");
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("ProteinA205"), "ProteinA205");
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("ProteinsAndLabels"), "ProteinsAndLabels");
+            DicApplicationType.Add(Strings.allApplications, string.Empty);
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("UVVis"), "UVVis");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("Customs"), "Customs");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("DiagnosticsIntensityCheck"), "DiagnosticsIntensityCheck");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("DiagnosticsCamera"), "DiagnosticsCamera");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("DiagnosticsPV"), "DiagnosticsPV");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("NucleicAcid"), "NucleicAcid");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("ProteinA280"), "ProteinA280");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("ProteinA205"), "ProteinA205");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("ProteinsAndLabels"), "ProteinsAndLabels");
             // The display name key is "Colorimetrics", but the value queried is "ProteinBCA".
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("Colorimetrics"), "ProteinBCA");
-            DicApplictionType.Add(Helper.GetApplicationDisplayName("MicroArray"), "MicroArray");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("Colorimetrics"), "ProteinBCA");
+            DicApplicationType.Add(Helper.GetApplicationDisplayName("MicroArray"), "MicroArray");
 
-            ApplicationFilterOptions.AddRange(DicApplictionType.Keys);
+            ApplicationFilterOptions.AddRange(DicApplicationType.Keys);
         }
 
         private void PopulateDaysOfExperiments(IExperimentsQueryEvent experimentsQueryEvent)
@@ -346,8 +346,8 @@ namespace Pegasus.Client.Modules.HistoricalData
         {
             foreach (var experiment in experiments)
             {
-                if (DicApplictionType.Values.Contains(experiment.ApplicationSubType) ||
-                    DicApplictionType.Values.Contains(experiment.ApplicationType))
+                if (DicApplicationType.Values.Contains(experiment.ApplicationSubType) ||
+                    DicApplicationType.Values.Contains(experiment.ApplicationType))
                 {
                     experiment.IsEnabled = true;
                 }
@@ -521,14 +521,14 @@ namespace Pegasus.Client.Modules.HistoricalData
             }
         }
 
-        private string _mportStatus;
+        private string _importStatus;
 
         public string ImportStatus
         {
-            get { return _mportStatus; }
+            get { return _importStatus; }
             set
             {
-                _mportStatus = value;
+                _importStatus = value;
                 RaisePropertyChanged("ImportStatus");
             }
         }
@@ -627,7 +627,7 @@ namespace Pegasus.Client.Modules.HistoricalData
             mreMeasurements.Set();
         }
 
-        private void HandleMeasurementImportEvent(IMeasurementImportEvent measurementImpurtEvent)
+        private void HandleMeasurementImportEvent(IMeasurementImportEvent measurementImportEvent)
         {
             mreMeasurements.Set();
         }
@@ -831,7 +831,7 @@ namespace Pegasus.Client.Modules.HistoricalData
                         {
                             var measurementsToImport =
                                 SqliteHelper.GetSqlExperimentDetailsByExperimentId(sqliteConnection, experimentId.ExperimentId);
-                            var eperimentId = experimentId.ExperimentId.ToString();
+                            var experimentIdText = experimentId.ExperimentId.ToString();
 
                             if (measurementsToImport != null && measurementsToImport.Count > 0)
                             {
@@ -849,7 +849,7 @@ namespace Pegasus.Client.Modules.HistoricalData
                                 // actually attempted.
                                 totalExperimentNumber -= 1;
                                 dialogViewModel.Total -= 1;
-                                resultLines.Add($"{eperimentId}\t ignored because retrieve experiment details failed");
+                                resultLines.Add($"{experimentIdText}\t ignored because retrieve experiment details failed");
                                 UnSubscribeMeasurements();
                                 continue;
                             }
@@ -875,9 +875,9 @@ namespace Pegasus.Client.Modules.HistoricalData
                             }
 
                             isSuccessfulImport = importer.Import(measurementsToImport);
-                            eperimentId = experimentId.ExperimentId.ToString();
+                            experimentIdText = experimentId.ExperimentId.ToString();
                             _logger.LogInformation(
-                                $"LoadDataStore: Import No.{totalExperimentNumber} Experiment {eperimentId} results is {isSuccessfulImport}");
+                                $"LoadDataStore: Import No.{totalExperimentNumber} Experiment {experimentIdText} results is {isSuccessfulImport}");
                         }
                         catch (Exception e)
                         {
@@ -953,11 +953,11 @@ namespace Pegasus.Client.Modules.HistoricalData
         {
             try
             {
-                var destinaton = sqliteFullPath.Remove(sqliteFullPath.LastIndexOf('/'));
+                var destination = sqliteFullPath.Remove(sqliteFullPath.LastIndexOf('/'));
 
-                if (!Directory.Exists(destinaton))
+                if (!Directory.Exists(destination))
                 {
-                    Directory.CreateDirectory(destinaton);
+                    Directory.CreateDirectory(destination);
                 }
 
                 if (File.Exists(sqliteFullPath))
@@ -971,7 +971,7 @@ namespace Pegasus.Client.Modules.HistoricalData
                     File.Copy(dataStorePath, sqliteFullPath);
                 }
 
-                var files = Directory.GetFiles(destinaton);
+                var files = Directory.GetFiles(destination);
                 // Delete extra files
                 foreach (var file in files)
                 {
@@ -1267,9 +1267,9 @@ namespace Pegasus.Client.Modules.HistoricalData
             _eventAggregator.GetEvent<PubSubEvent<IExperimentsQueryEvent>>().Subscribe(HandleExperimentsQueryEvent);
             var filterDate = GetFilterDate();
             string applicationType = string.Empty;
-            if (ApplicationFilter != null && DicApplictionType.ContainsKey(ApplicationFilter))
+            if (ApplicationFilter != null && DicApplicationType.ContainsKey(ApplicationFilter))
             {
-                applicationType = DicApplictionType[ApplicationFilter].ToString();
+                applicationType = DicApplicationType[ApplicationFilter].ToString();
             }
             _dataEngineClient.QueryExperimentList(FilterString.ToLower(), applicationType, filterDate, this.QueryOffSet, this.PageSize);
         }
@@ -1278,9 +1278,9 @@ namespace Pegasus.Client.Modules.HistoricalData
         {
             _eventAggregator.GetEvent<PubSubEvent<IExperimentsQueryEvent>>().Subscribe(HandleExperimentsQueryEvent);
             string applicationType = string.Empty;
-            if (ApplicationFilter != null && DicApplictionType.ContainsKey(ApplicationFilter))
+            if (ApplicationFilter != null && DicApplicationType.ContainsKey(ApplicationFilter))
             {
-                applicationType = DicApplictionType[ApplicationFilter];
+                applicationType = DicApplicationType[ApplicationFilter];
             }
             _dataEngineClient.QueryExperimentList(FilterString.ToLower(), applicationType, filterDate, this.QueryOffSet, this.PageSize);
         }
