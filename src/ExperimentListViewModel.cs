@@ -351,9 +351,9 @@ namespace Pegasus.Client.Modules.HistoricalData
                 {
                     experiment.IsEnabled = true;
                 }
-                if (experiment.ApplicationSubType.Equals(Pegasus.Client.Core.Infrastructure.Events.ApplicationViewName.Kinetics.ToString()) ||
-                    experiment.ApplicationSubType.Equals(Pegasus.Client.Core.Infrastructure.Events.ApplicationViewName.OD600.ToString()) ||
-                    experiment.ApplicationSubType.Equals(Pegasus.Client.Core.Infrastructure.Events.ApplicationViewName.ChemometricMethod.ToString())
+                if (experiment.ApplicationSubType.Equals(ApplicationViewName.Kinetics.ToString()) ||
+                    experiment.ApplicationSubType.Equals(ApplicationViewName.OD600.ToString()) ||
+                    experiment.ApplicationSubType.Equals(ApplicationViewName.ChemometricMethod.ToString())
                    )
                 {
                     experiment.IsEnabled =false;
@@ -761,7 +761,6 @@ namespace Pegasus.Client.Modules.HistoricalData
             // "data20240101093000_tmp.db". The "hh" pattern gives 12-hour hours.
             var sqliteFullPath = Path.Combine(SystemConstants.NanoDropOneDataStoreTmpPath, openFileDialog.SafeFileName.Replace(".db", $"{DateTime.Now:yyyyMMddhhmmss}_tmp.db"));
             _logger.LogInformation($"LoadDataStore {sqliteFullPath}");
-            var resultText = Strings.LoadedDataFromNanoDropOneViewerDatabaseSucceeded;
 
             _tokenSource = new CancellationTokenSource();
             Task.Run((() =>
@@ -875,7 +874,6 @@ namespace Pegasus.Client.Modules.HistoricalData
                             }
 
                             isSuccessfulImport = importer.Import(measurementsToImport);
-                            experimentIdText = experimentId.ExperimentId.ToString();
                             _logger.LogInformation(
                                 $"LoadDataStore: Import No.{totalExperimentNumber} Experiment {experimentIdText} results is {isSuccessfulImport}");
                         }
@@ -1171,7 +1169,7 @@ namespace Pegasus.Client.Modules.HistoricalData
         /// </summary>
         private void ShowSignDialogAndReturn()
         {
-            Pegasus.Client.Core.Infrastructure.Extensions.RunOnUI( () =>
+            Extensions.RunOnUI( () =>
             {
                 _dialogService.ShowSignDialog(new DialogParameters { { "Reason", "Import" } }, delegate (IDialogResult result)
                 {
@@ -1204,14 +1202,14 @@ namespace Pegasus.Client.Modules.HistoricalData
             {
                 if (!message.IsSucceeded)
                 {
-                    Pegasus.Client.Core.Infrastructure.Extensions.RunOnUI(() =>
+                    Extensions.RunOnUI(() =>
                     {
                         MessageBoxWPF.Show("Sign failed.");
                     });
                     return;
                 }
 
-                Pegasus.Client.Core.Infrastructure.Extensions.RunOnUI(() =>
+                Extensions.RunOnUI(() =>
                 {
                     _dialogService.ShowNotification(Strings.VerifySignedMethod, Strings.SuccessfullySignedExperiment);
                 });
@@ -1269,7 +1267,7 @@ namespace Pegasus.Client.Modules.HistoricalData
             string applicationType = string.Empty;
             if (ApplicationFilter != null && DicApplicationType.ContainsKey(ApplicationFilter))
             {
-                applicationType = DicApplicationType[ApplicationFilter].ToString();
+                applicationType = DicApplicationType[ApplicationFilter];
             }
             _dataEngineClient.QueryExperimentList(FilterString.ToLower(), applicationType, filterDate, this.QueryOffSet, this.PageSize);
         }
@@ -1445,15 +1443,13 @@ namespace Pegasus.Client.Modules.HistoricalData
 
             try
             {
-                var logFileName = System.IO.Path.GetFileNameWithoutExtension("ImportReportResult");
-                var fullLogName = string.Format("{0}_{1:yyyy-MM-dd HHmmss}.tsv",
-                    logFileName, DateTime.Now);
+                var fullLogName = string.Format("ImportReportResult_{0:yyyy-MM-dd HHmmss}.tsv", DateTime.Now);
 
-                var logPath = System.IO.Path.Combine(this.importLogFolder, fullLogName);
+                var logPath = Path.Combine(this.importLogFolder, fullLogName);
                 var log = resultLines.Join("\r\n");
-                System.IO.File.WriteAllText(logPath, log, System.Text.Encoding.UTF8);
+                File.WriteAllText(logPath, log, System.Text.Encoding.UTF8);
             }
-            catch (System.Exception exception)
+            catch (Exception exception)
             {
                 this._logger.LogError("Import report logs failed:" + exception.Message);
             }

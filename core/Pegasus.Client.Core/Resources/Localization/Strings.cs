@@ -27,7 +27,6 @@ namespace Pegasus.Client.Core.Resources.Localization
         public const string NanoDropOneViewerDatabaseDbDb = "Viewer database (*.db)|*.db";
         public const string NoAvailableDataInNanoDropOneViewerDatabase = "The viewer database holds no experiments.";
         public const string InvalidNanoDropOneViewerDatabase = "The file is not a valid viewer database.";
-        public const string LoadedDataFromNanoDropOneViewerDatabaseSucceeded = "Loaded the data of the viewer database.";
         public const string DataTransferInProgress = "Data transfer in progress...";
         public const string ImportSuccessful = "Import finished ";
         public const string Successful = "successful";
